@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Drawing.Imaging;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using ImageClassifierFormPPE.CustomMessageBox;
 using ImageClassifierFormPPE.Enums;
 using ImageClassifierFormPPE.Helpers;
 using ImageClassifierFormPPE.WebServerCode;
@@ -67,6 +66,19 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
     private readonly ToolTip _toolTip = new();
     private bool _imageMatchingThresholdFound;
     private bool isLimitationMessageDisplayed;
+    private SaveFileFormat _saveFileFormat = SaveFileFormat.Csv;
+    private int _batchSize = 1;
+    private ExecutionProvider _yoloExecutionProvider = ExecutionProvider.Cpu;
+    private float _iouThreshold = 0.45f;
+    private float _modelThreshold = 0.5f;
+    private bool _preloadTensors = true;
+    private bool _extractMetaData;
+    private readonly object _fileLock = new();
+    private readonly Stream _assetsPipeline = Stream.Null;
+    private string _selectedModelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "640m.onnx");
+    private int _filesProcessedCount;
+    private bool readyToRefresh;
+    private readonly ConcurrentBag<string> deleteFiles = [];
 
     private List<string> _ignoreMessages =
     [
@@ -386,6 +398,9 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
 
     private void Eula_EulaAccepted(bool userAccepted)
     {
+        // The program is not used without the agreement.
+        if (!userAccepted)
+            Environment.Exit(0);
     }
 
     private void SetupGui()
@@ -558,7 +573,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
         lblInfoMessage.Text = $"Found {fileCount:N0} files to process...";
     }
 
-    private void UpdateProcessingCountStatus(int current, int total, bool finished)
+    private void UpdateProcessingCountStatus(int current, int total, bool finished = false)
     {
         if (InvokeRequired)
         {
@@ -697,6 +712,15 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
         UpdateFileCountStatus(files.Count);
         return files;
     }
+
+    private static SixLabors.ImageSharp.Color GetDrawingColor(string label) => label switch
+    {
+        "People" => SixLabors.ImageSharp.Color.Red,
+        "Hardhat" => SixLabors.ImageSharp.Color.Yellow,
+        "Vest" => SixLabors.ImageSharp.Color.Orange,
+        "MEWP" => SixLabors.ImageSharp.Color.Blue,
+        _ => SixLabors.ImageSharp.Color.Lime
+    };
 
     #endregion
 }

@@ -3,9 +3,9 @@ using Models.Configuration;
 using Models.Enum;
 using System.Diagnostics;
 
-namespace ReaLTaiizor.Defender.ImageClassifierFormPPE
+namespace ImageClassifierFormPPE
 {
-public partial class Defender : Forms.LostForm
+public partial class Defender : ReaLTaiizor.Forms.LostForm
 {
     /// <summary>
     /// Toggles the REST service: stops it when running, otherwise starts it for Enterprise licences

@@ -1,20 +1,15 @@
 using System.Diagnostics;
 using System.Text;
-using ReaLTaiizor.Colors;
 using ReaLTaiizor.Controls;
-using ReaLTaiizor.Enum.Poison;
 using ReaLTaiizor.Forms;
 using Models;
 using Models.Configuration;
 using Models.Enum;
 using Microsoft.Win32;
 using Models.Helpers;
-using Models.Keybinds;
 using static Models.CommonGlobals;
-using ReaLTaiizor.Util;
-using ReaLTaiizor.Drawing.Poison;
 
-namespace ReaLTaiizor.Defender.ImageClassifierFormPPE
+namespace ImageClassifierFormPPE
 {
     public partial class Defender : LostForm
     {
@@ -114,7 +109,7 @@ namespace ReaLTaiizor.Defender.ImageClassifierFormPPE
                     // FileShare.None fails with an IOException while any other process still holds
                     // the file open, so a successful open with nonzero length is taken as the
                     // write being finished.
-                    await using var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
+                    using var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
 
                     if (fs.Length > 0)
                         break;
@@ -158,7 +153,7 @@ namespace ReaLTaiizor.Defender.ImageClassifierFormPPE
             filePath = Path.Combine(filePath, "Settings");
             // Settings are loaded again from disk for every file, so edits made during a scan take
             // effect on later files.
-            var settings = SettingsManager.LoadSettings(filePath);
+            var settings = Helpers.SettingsHelper.PopulateApplicationSettings(filePath).Settings;
 
             Models.ImageAnalysisResult result;
             try

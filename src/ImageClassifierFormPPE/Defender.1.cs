@@ -16,7 +16,7 @@ using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
 
-namespace ReaLTaiizor.Defender.ImageClassifierFormPPE
+namespace ImageClassifierFormPPE
 {
     public partial class Defender : ReaLTaiizor.Forms.LostForm
     {
@@ -159,14 +159,7 @@ namespace ReaLTaiizor.Defender.ImageClassifierFormPPE
                             break;
                     }
 
-                    string[]? allImageFiles = Helpers.FileHelper.GetAllFileNames(
-                        filePath.InputImagePath,
-                        _saveFileCopyPath,
-                        Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "Archive"),
-                        _verboseLoggingEnabled,
-                        searchOption,
-                        this,
-                        token);
+                    string[]? allImageFiles = GetFilesByExtensions(_selectedFolderPath, SupportedExtensions, searchOption, token).ToArray();
 
                     this._fileToProcessTotalCount = allImageFiles.Length;
                     // When no files are found, no analyzer is created and the scan ends with the

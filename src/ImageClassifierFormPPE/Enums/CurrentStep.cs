@@ -1,0 +1,9 @@
+namespace ImageClassifierFormPPE.Enums;
+
+public enum CurrentStep
+{
+    SelectFolder,
+    SelectSubfolder,
+    StartScan,
+    ScanCompleted
+}

@@ -1,0 +1,16 @@
+using Models.Configuration;
+
+namespace ImageClassifierFormPPE.Helpers;
+
+public static class LabelHelper
+{
+    /// <summary>The labels of the settings' label file, or of Assets/Labels.txt where none is set.</summary>
+    public static string[] ClassificationLabels(SettingsRoot settings)
+    {
+        var labelPath = settings.FilePaths[0].LabelPath;
+        if (string.IsNullOrEmpty(labelPath))
+            labelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "Labels.txt");
+
+        return File.ReadAllLines(labelPath).Where(l => !string.IsNullOrWhiteSpace(l)).Select(l => l.Trim()).ToArray();
+    }
+}
