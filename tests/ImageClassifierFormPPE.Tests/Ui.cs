@@ -112,18 +112,17 @@ internal static class Ui
             finally
             {
                 form.Close();
-                await Until(() => form.IsDisposed || !form.Visible);
+                await Until(() => form.IsDisposed || !form.Visible, 10);
             }
         });
     }
 
-    public static T Get<T>(this object target, string name) =>
-        (T)(target.GetType().GetField(name, Members)?.GetValue(target) ?? target.GetType().GetProperty(name, Members)!.GetValue(target))!;
+    public static T Get<T>(this object target, string name) => (T)target.GetType().GetField(name, Members)!.GetValue(target)!;
 
     public static void Set(this object target, string name, object? value) => target.GetType().GetField(name, Members)!.SetValue(target, value);
 
     /// <summary>Raises the control's Click as a user's click does, whether or not it is visible now.</summary>
-    public static void Click(this Defender form, string control) =>
+    public static void Press(this Defender form, string control) =>
         typeof(Control).GetMethod("OnClick", Members)!.Invoke(form.Get<Control>(control), [EventArgs.Empty]);
 
     private static void AnswerDialogs()
@@ -139,7 +138,7 @@ internal static class Ui
                     var text = form.Get<string>("msgbox_text");
                     Messages.Add(text);
                     var answer = Answer(text);
-                    form.Get<Button[]>("buttons").First(b => b?.DialogResult == answer).PerformClick();
+                    form.DialogResult = answer;
                     break;
                 case "DialogForm" when form.Visible && form.Get<CommonDialog>("owner") is FolderBrowserDialog dialog:
                     dialog.Set("selectedPath", FolderToPick);
