@@ -520,7 +520,7 @@ namespace ImageClassifierFormPPE
                  await foreach (string file in channel.Reader.ReadAllAsync(token))
                  {
                      QueueLogMessage($"Processing file: {file}", LogType.Information);
-                     await this.ProcessSingleFileAsync(file, files.Count, (ImageAnalyzerSolvoTia)imageAnalyzer, token);
+                     await this.ProcessSingleFileAsync(file, files.Count, (ImageAnalyzer)imageAnalyzer, token);
                  }
              }, token))
              .ToArray();
@@ -552,16 +552,15 @@ namespace ImageClassifierFormPPE
         private async Task ProcessSingleFileAsync(
             string file,
             int total,
-            ImageAnalyzerSolvoTia imageAnalyzer,
+            ImageAnalyzer imageAnalyzer,
             CancellationToken token)
         {
-            // Outside verbose mode the counter and status move forward here for every file,
-            // including files with skipped extensions. The CSV branch below also increments the
-            // counter under the lock.
+            // The counter moves forward here for every file, including files with skipped
+            // extensions; outside verbose mode the status shows it.
+            var processedCount = Interlocked.Increment(ref _processedCount);
             if (_verboseLoggingEnabled == false)
             {
-                _processedCount++;
-                UpdateProcessingCountStatus(_processedCount, total);
+                UpdateProcessingCountStatus(processedCount, total);
             }
 
             string? extension = Path.GetExtension(file).ToLowerInvariant();
@@ -580,8 +579,7 @@ namespace ImageClassifierFormPPE
                 case Models.Enum.SaveFileFormat.Csv:
                     // The lock covers the counter, the shared results writer and copying, so that
                     // lines from parallel workers do not interleave.
-                    Monitor.Enter(_fileLock);
-                    this._processedCount++;
+                    await _fileLock.WaitAsync();
                     try
                     {
                         // Counts are ordered by label key so each row lists its numbers in the
@@ -596,6 +594,8 @@ namespace ImageClassifierFormPPE
                             // Write results to output file
                             _resultsWriter.WriteLine($"{Path.GetFileName(file)},{_verboseLoggingEnabled},{String.Join(",", labels)},{total},{_processedCount},{total - _processedCount},{result.FilePath}");
                         }
+
+                        _imageMatchingThresholdFound |= labels.Any(n => n > 0);
 
                         if (_shouldCopyToFolder)
                         {
@@ -625,7 +625,7 @@ namespace ImageClassifierFormPPE
 
                     finally
                     {
-                        Monitor.Exit(_fileLock);
+                        _fileLock.Release();
 
                         // Free memory
                         await _assetsPipeline.FlushAsync();

@@ -73,7 +73,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
     private float _modelThreshold = 0.5f;
     private bool _preloadTensors = true;
     private bool _extractMetaData;
-    private readonly object _fileLock = new();
+    private readonly SemaphoreSlim _fileLock = new(1, 1);
     private readonly Stream _assetsPipeline = Stream.Null;
     private string _selectedModelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "640m.onnx");
     private int _filesProcessedCount;

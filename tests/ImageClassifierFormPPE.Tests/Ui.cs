@@ -33,6 +33,9 @@ internal static class Ui
     static Ui()
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "config"));
+        // The stand-in for Windows' file manager, as the start command puts it.
+        var stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs"));
+        Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         Directory.CreateDirectory(Path.Combine(AppData, "results"));
         Control? marshal = null;
         using var ready = new ManualResetEventSlim();

@@ -32,7 +32,7 @@ public class ImageAnalyzer : IDisposable
     private readonly int _batchSize;
     private readonly int _inputWidth;
     private readonly int _inputHeight;
-    private readonly ThreadLocal<Dictionary<int, int>> _labelCounts = new(() => []);
+    private readonly AsyncLocal<Dictionary<int, int>?> _labelCounts = new();
     private readonly ThreadLocal<DenseTensor<float>?> _preloadedTensor = new();
     private int _nextSession;
     private bool _gpuStateNotified;
@@ -47,8 +47,8 @@ public class ImageAnalyzer : IDisposable
 
     public ExecutionProvider ActiveProvider { get; private set; } = ExecutionProvider.Cpu;
 
-    /// <summary>The count of each label (by its index) in the image this thread analysed last.</summary>
-    public Dictionary<int, int> LabelCounts => _labelCounts.Value;
+    /// <summary>The count of each label (by its index) in the image that this caller's flow analysed last.</summary>
+    public Dictionary<int, int> LabelCounts => _labelCounts.Value ?? [];
 
     public ImageAnalyzer(string labelPath, string modelPath, int batchSize, ExecutionProvider provider, bool fallBackToCpu)
         : this(modelPath, ReadLabels(labelPath), batchSize, provider, 0, fallBackToCpu, 0, 0, 1)
@@ -91,8 +91,9 @@ public class ImageAnalyzer : IDisposable
             }
         }
 
+        // The native runtime opens the file itself, so Windows separators are turned into this system's.
         using (options)
-            return new InferenceSession(modelPath, options);
+            return new InferenceSession(modelPath.Replace('\\', Path.DirectorySeparatorChar), options);
     }
 
     public void NotifyCurrentGpuState()
@@ -119,10 +120,7 @@ public class ImageAnalyzer : IDisposable
 
             result.DetectedObjects = Detect(image);
 
-            var counts = LabelCounts;
-            counts.Clear();
-            for (var i = 0; i < Labels.Count; i++)
-                counts[i] = result.DetectedObjects.Count(d => d.Label == Labels[i]);
+            _labelCounts.Value = Enumerable.Range(0, Labels.Count).ToDictionary(i => i, i => result.DetectedObjects.Count(d => d.Label == Labels[i]));
 
             var top = result.DetectedObjects.OrderByDescending(d => d.Confidence).FirstOrDefault();
             result.MatchFound = top is not null;
@@ -225,7 +223,6 @@ public class ImageAnalyzer : IDisposable
     {
         foreach (var session in _sessions)
             session.Dispose();
-        _labelCounts.Dispose();
         _preloadedTensor.Dispose();
     }
 }
