@@ -98,9 +98,11 @@ public class AnalyzerTests
 
         var copies = Path.GetDirectoryName(csv)!;
         Assert.False(File.Exists(Path.Combine(copies, "empty.png")));
-        using var copy = SixLabors.ImageSharp.Image.Load<Rgba32>(Path.Combine(copies, "people.png"));
-        Assert.True(copy[64, 100].R > 200 && copy[64, 100].G < 60, "the box's left edge is drawn red");
-        Assert.True(copy[110, 110].R > 200 && copy[110, 110].G < 60, "the patch itself stays");
-        Assert.True(copy[300, 300].G > 200, "the background stays white");
+        using var copy = SixLabors.ImageSharp.Image.Load<Rgba32>(Path.Combine(copies, "vest.png"));
+        // Saved as JPEG: the colours come back near, not exact.
+        var edge = copy[320, 360];
+        Assert.True(edge.R > 200 && edge.G is > 120 and < 210 && edge.B < 80, $"the box's left edge is drawn in the vest's orange, not {edge}");
+        var inside = copy[360, 360];
+        Assert.True(inside.B > 200 && inside.R < 60, $"the patch inside the box stays blue, not {inside}");
     }
 }

@@ -30,6 +30,9 @@ internal static class Ui
     /// <summary>The folder the folder dialog answers with; null cancels it.</summary>
     public static string? FolderToPick;
 
+    /// <summary>What the test does with the program's other dialogs (gallery, settings, About) when they open.</summary>
+    public static Action<Form>? OnDialog;
+
     static Ui()
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "config"));
@@ -142,6 +145,10 @@ internal static class Ui
                     Messages.Add(text);
                     var answer = Answer(text);
                     form.DialogResult = answer;
+                    break;
+                case nameof(ImageViewer) or nameof(About) or nameof(ThresholdEditor.ThresholdForm) when form.Visible && OnDialog is { } onDialog:
+                    OnDialog = null;
+                    onDialog(form);
                     break;
                 case "DialogForm" when form.Visible && form.Get<CommonDialog>("owner") is FolderBrowserDialog dialog:
                     dialog.Set("selectedPath", FolderToPick);
