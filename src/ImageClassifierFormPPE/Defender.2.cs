@@ -68,8 +68,9 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
 
             // Subscribe to the log message event
             _server.LogImageClassifierMessage += _server_LogImageClassifierMessage;
-            // This is a static event, so every start adds another handler and incoming messages
-            // are logged once per start.
+            // This is a static event: the handler of an earlier start is taken off first, so
+            // incoming messages are logged once.
+            WebServer.LogIncomingAPIMessage -= _server_LogIncomingAPIMessage;
             WebServer.LogIncomingAPIMessage += _server_LogIncomingAPIMessage;
             _server.LogOnnxGPU += _server_LogOnnxGPU;
             // _serverRunning stays false on failure, so the next toggle attempts another start.

@@ -373,6 +373,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
             }
 
             switchVerboseLogs.Checked = _verboseLoggingEnabled;
+            swtchAPIActivationToggle.CheckedChanged -= btnAPIActivationToggle_CheckedChanged;
             swtchAPIActivationToggle.CheckedChanged += btnAPIActivationToggle_CheckedChanged;
 
             if (!string.IsNullOrEmpty(_selectedFolderPath) && currentStep != CurrentStep.SelectFolder)
@@ -566,7 +567,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
     {
         if (InvokeRequired)
         {
-            BeginInvoke(new Action(() => UpdateFileCountStatus(fileCount)));
+            Invoke(new Action(() => UpdateFileCountStatus(fileCount)));
             return;
         }
 
@@ -577,7 +578,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
     {
         if (InvokeRequired)
         {
-            BeginInvoke(new Action(() => UpdateProcessingCountStatus(current, total, finished)));
+            Invoke(new Action(() => UpdateProcessingCountStatus(current, total, finished)));
             return;
         }
 

@@ -41,4 +41,21 @@ public class StartTests
         Assert.Equal(Path.Combine(Ui.AppData, "results"), settings.FolderPaths[0].SaveFileFolderPath);
         Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), settings.FolderPaths[0].SelectedFolderPath);
     }
+
+    [Fact]
+    public void TheSideMenuMovesTheHighlight()
+    {
+        Ui.WriteSettings();
+        Ui.WithDefender(form =>
+        {
+            var highlight = form.Get<Control>("panel1");
+            foreach (var (icon, top) in new[] { ("pictureBox3", 51), ("pictureBox5", 99), ("pictureBox6", 195), ("pictureBox2", 3) })
+            {
+                form.Press(icon);
+                Assert.Equal(top, highlight.Top);
+            }
+
+            return Task.CompletedTask;
+        });
+    }
 }
