@@ -40,7 +40,6 @@ internal static class Ui
         var stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs"));
         Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         Directory.CreateDirectory(Path.Combine(AppData, "results"));
-        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Home, true);
         Control? marshal = null;
         using var ready = new ManualResetEventSlim();
         var thread = new Thread(() =>
