@@ -577,8 +577,8 @@ namespace ImageClassifierFormPPE
             switch (_saveFileFormat)
             {
                 case Models.Enum.SaveFileFormat.Csv:
-                    // The lock covers the counter, the shared results writer and copying, so that
-                    // lines from parallel workers do not interleave.
+                    // The lock covers the shared results writer and copying, so that lines from
+                    // parallel workers do not interleave.
                     await _fileLock.WaitAsync();
                     try
                     {
@@ -592,7 +592,7 @@ namespace ImageClassifierFormPPE
                         if (this._resultsWriter is not null)
                         {
                             // Write results to output file
-                            _resultsWriter.WriteLine($"{Path.GetFileName(file)},{_verboseLoggingEnabled},{String.Join(",", labels)},{total},{_processedCount},{total - _processedCount},{result.FilePath}");
+                            _resultsWriter.WriteLine($"{Path.GetFileName(file)},{_verboseLoggingEnabled},{String.Join(",", labels)},{total},{processedCount},{total - processedCount},{result.FilePath}");
                         }
 
                         _imageMatchingThresholdFound |= labels.Any(n => n > 0);

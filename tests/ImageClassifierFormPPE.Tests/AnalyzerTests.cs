@@ -95,6 +95,7 @@ public class AnalyzerTests
         Assert.StartsWith("empty.png,False,0,0,0,0,3,", rows[0]);
         Assert.StartsWith("people.png,False,1,0,0,0,3,", rows[1]);
         Assert.StartsWith("vest.png,False,0,0,1,0,3,", rows[2]);
+        Assert.Equal(["1", "2", "3"], rows.Select(r => r.Split(',')[7]).OrderBy(n => n));
 
         var copies = Path.GetDirectoryName(csv)!;
         Assert.False(File.Exists(Path.Combine(copies, "empty.png")));

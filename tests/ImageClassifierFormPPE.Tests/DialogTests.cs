@@ -96,4 +96,44 @@ public class DialogTests
 
         Assert.Contains("Velretec SiteSafe v1.2", texts);
     }
+
+    [Fact]
+    public void AfterAScanWithMatchesTheGalleryOpensOnItsCopies()
+    {
+        var photos = TestImages.NewFolder();
+        TestImages.Save(Path.Combine(photos, "site.png"), 640, 640, Color.White, Color.Red, new SixLabors.ImageSharp.Rectangle(64, 64, 96, 96));
+        TestImages.Save(Path.Combine(photos, "clear.png"), 640, 640, Color.White);
+        Ui.WriteSettings(s =>
+        {
+            s.FolderPaths[0].SelectedFolderPath = photos;
+            s.AdvancedSettings[0].CopyFoundFilesToSaveFilePathFolder = true;
+        });
+
+        var listed = new List<string>();
+        string? title = null;
+        Ui.Answer = _ => DialogResult.Yes;
+        try
+        {
+            Ui.WithDefender(async form =>
+            {
+                // Behind the licence gate: the test itself sets the edition the licence would give.
+                form.Set("_modelType", Models.Enum.ModelType.Retail);
+                form.Get<CheckBox>("swtchAutoOpenGallery").Checked = true;
+                Ui.OnDialog = viewer =>
+                {
+                    title = viewer.Text;
+                    listed.AddRange(viewer.Controls.OfType<ListBox>().Single().Items.Cast<string>());
+                    viewer.Close();
+                };
+                await ScanTests.ScanAsync(form);
+            });
+        }
+        finally
+        {
+            Ui.Answer = _ => DialogResult.OK;
+        }
+
+        Assert.Equal(["site.png"], listed);
+        Assert.Contains("results_", title);
+    }
 }
