@@ -184,9 +184,13 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
 
     private void pictureBox4_Click_1(object sender, EventArgs e)
     {
+        const string url = "https://www.visionvendor.example";
+        // Mono's shell execute opens no web address, so off Windows the desktop's xdg-open is asked.
+        var isWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
         Process.Start(new ProcessStartInfo
         {
-            FileName = "https://www.visionvendor.example",
+            FileName = isWindows ? url : "xdg-open",
+            Arguments = isWindows ? string.Empty : url,
             UseShellExecute = true // Needed on .NET Core/5+/6+
         });
     }

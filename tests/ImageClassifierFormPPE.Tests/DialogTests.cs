@@ -98,6 +98,13 @@ public class DialogTests
     }
 
     [Fact]
+    public void TheLogoOpensTheWebSite()
+    {
+        Ui.WriteSettings();
+        Assert.Equal("https://www.visionvendor.example", Ui.RunCommandStandIn("xdg-open", form => form.Press("pictureBox4")));
+    }
+
+    [Fact]
     public void AfterAScanWithMatchesTheGalleryOpensOnItsCopies()
     {
         var photos = TestImages.NewFolder();

@@ -122,26 +122,8 @@ public class ScanTests
     [Fact]
     public void TheResultsFolderOpensInTheFileManager()
     {
-        var bin = Directory.CreateDirectory(Path.Combine(Ui.Home, "bin")).FullName;
-        var record = Path.Combine(Ui.Home, "explorer.args");
-        File.WriteAllText(Path.Combine(bin, "explorer.exe"), $"#!/bin/sh\nprintf '%s' \"$1\" > '{record}'\n");
-        System.Diagnostics.Process.Start("chmod", $"+x {bin}/explorer.exe")!.WaitForExit();
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
         Ui.WriteSettings();
-        try
-        {
-            Ui.WithDefender(form =>
-            {
-                form.Press("btnResultsFolder");
-                return Ui.Until(() => File.Exists(record));
-            });
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PATH", path);
-        }
-
-        Assert.Equal(Path.Combine(Ui.AppData, "results"), File.ReadAllText(record).Trim().Replace('\\', '/'));
+        var folder = Ui.RunCommandStandIn("explorer.exe", form => form.Press("btnResultsFolder"));
+        Assert.Equal(Path.Combine(Ui.AppData, "results"), folder.Replace('\\', '/'));
     }
 }

@@ -127,6 +127,34 @@ internal static class Ui
 
     public static void Set(this object target, string name, object? value) => target.GetType().GetField(name, Members)!.SetValue(target, value);
 
+    /// <summary>
+    /// Puts a command of that name first on the PATH that records its argument, runs the work on a
+    /// Defender, and answers what the program handed the command.
+    /// </summary>
+    public static string RunCommandStandIn(string command, Action<Defender> work)
+    {
+        var bin = Directory.CreateDirectory(Path.Combine(Home, "bin-" + Guid.NewGuid().ToString("N"))).FullName;
+        var record = Path.Combine(bin, "argument");
+        File.WriteAllText(Path.Combine(bin, command), $"#!/bin/sh\nprintf '%s' \"$1\" > '{record}'\n");
+        System.Diagnostics.Process.Start("chmod", $"+x {bin}/{command}")!.WaitForExit();
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+        try
+        {
+            WithDefender(form =>
+            {
+                work(form);
+                return Until(() => File.Exists(record));
+            });
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+
+        return File.ReadAllText(record);
+    }
+
     /// <summary>Raises the control's Click as a user's click does, whether or not it is visible now.</summary>
     public static void Press(this Defender form, string control) =>
         typeof(Control).GetMethod("OnClick", Members)!.Invoke(form.Get<Control>(control), [EventArgs.Empty]);
