@@ -11,6 +11,6 @@ public static class LabelHelper
         if (string.IsNullOrEmpty(labelPath))
             labelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "Labels.txt");
 
-        return File.ReadAllLines(labelPath).Where(l => !string.IsNullOrWhiteSpace(l)).Select(l => l.Trim()).ToArray();
+        return ONNXClassifier.ImageAnalyzer.ReadLabels(labelPath).ToArray();
     }
 }

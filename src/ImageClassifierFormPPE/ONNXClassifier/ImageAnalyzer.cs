@@ -69,7 +69,8 @@ public class ImageAnalyzer : IDisposable
         _inputWidth = width > 0 ? width : input.Value.Dimensions[3];
     }
 
-    protected static IEnumerable<string> ReadLabels(string labelPath) =>
+    /// <summary>The labels of a labels file, one a line.</summary>
+    public static IEnumerable<string> ReadLabels(string labelPath) =>
         File.ReadAllLines(labelPath).Where(l => !string.IsNullOrWhiteSpace(l)).Select(l => l.Trim());
 
     private InferenceSession CreateSession(string modelPath, ExecutionProvider provider, int deviceId, bool fallBackToCpu)
