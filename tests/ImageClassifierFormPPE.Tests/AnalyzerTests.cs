@@ -48,6 +48,23 @@ public class AnalyzerTests
     }
 
     [Fact]
+    public void WithoutCudaTheCpuRunsAndTheReasonIsTold()
+    {
+        var file = TestImages.Save(Path.Combine(TestImages.NewFolder(), "red.png"), 640, 640, Color.White, Color.Red, new Rectangle(64, 64, 96, 96));
+        using var analyzer = new ImageAnalyzer(Path.Combine(Assets, "Labels.txt"), Path.Combine(Assets, "640m.onnx"), 1, ExecutionProvider.Cuda, true);
+        var messages = new List<string>();
+        bool? onGpu = null;
+        analyzer.LogOnnxMessage += (message, _) => messages.Add(message);
+        analyzer.LogOnnxGPU += isGpu => onGpu = isGpu;
+
+        Assert.Single(analyzer.RunInference(file, false, InternalImageFormat.Bitmap).DetectedObjects);
+
+        Assert.Equal(ExecutionProvider.Cpu, analyzer.ActiveProvider);
+        Assert.False(onGpu);
+        Assert.Contains(messages, m => m.StartsWith("CUDA is not available, using the CPU"));
+    }
+
+    [Fact]
     public void OverlapsAreSuppressedAndWeakScoresDropped()
     {
         // On black, the four windows beside the patch score 2/3 and overlap its box by half.

@@ -36,6 +36,7 @@ public class ImageAnalyzer : IDisposable
     private readonly ThreadLocal<DenseTensor<float>?> _preloadedTensor = new();
     private int _nextSession;
     private bool _gpuStateNotified;
+    private string? _cudaFallbackReason;
 
     public event Action<bool>? LogOnnxGPU;
 
@@ -88,7 +89,8 @@ public class ImageAnalyzer : IDisposable
             {
                 options.Dispose();
                 options = new SessionOptions();
-                LogOnnxMessage?.Invoke($"CUDA is not available, using the CPU: {ex.Message}", LogType.Warning);
+                // Nobody listens yet while the constructor runs: the reason is told with the provider.
+                _cudaFallbackReason = ex.Message;
             }
         }
 
@@ -100,6 +102,8 @@ public class ImageAnalyzer : IDisposable
     public void NotifyCurrentGpuState()
     {
         _gpuStateNotified = true;
+        if (_cudaFallbackReason is not null)
+            LogOnnxMessage?.Invoke($"CUDA is not available, using the CPU: {_cudaFallbackReason}", LogType.Warning);
         LogOnnxGPU?.Invoke(ActiveProvider == ExecutionProvider.Cuda);
         LogOnnxMessage?.Invoke($"Inference runs on {ActiveProvider}", LogType.Information);
     }
