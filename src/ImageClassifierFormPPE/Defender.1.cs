@@ -193,6 +193,7 @@ namespace ImageClassifierFormPPE
 
                                 break;
                             case Models.Enum.ModelType.Retail:
+                            case Models.Enum.ModelType.Enterprise:
                                 // Initialize the model
                                 using (var imageAnalyzer = new ONNXClassifier.ImageAnalyzerSolvoTia(filePath.LabelPath ?? string.Empty, $"{filePath.ModelPath}", this._batchSize, this._yoloExecutionProvider, true))
                                 {

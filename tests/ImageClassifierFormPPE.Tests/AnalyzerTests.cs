@@ -83,7 +83,7 @@ public class AnalyzerTests
     }
 
     [Theory]
-    [InlineData(ModelType.Professional)]
+    [InlineData(ModelType.Enterprise)]
     [InlineData(ModelType.Retail)]
     public void TheLicensedScanWritesTheCountsAndTheAnnotatedCopies(ModelType licence)
     {

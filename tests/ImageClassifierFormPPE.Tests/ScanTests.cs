@@ -57,12 +57,23 @@ public class ScanTests
         Ui.WithDefender(async form =>
         {
             var status = form.Get<Control>("lblInfoMessage");
+            var subfolders = form.Get<CheckBox>("swtchIncludeSubFolders");
             await ScanAsync(form);
             Assert.Equal("Finished processing 2 files...", status.Text);
-            Assert.Equal("No results were found", Ui.Messages.Last());
-            Assert.StartsWith("Filename,Processed,Count[People]", File.ReadAllLines(NewestCsv(results))[0]);
+            Assert.DoesNotContain("No results were found", Ui.Messages);
+            var rows = File.ReadAllLines(NewestCsv(results));
+            Assert.StartsWith("Filename,Processed,Count[People]", rows[0]);
+            Assert.Contains(rows, r => r.StartsWith("site1.png,False,1,0,0,0,2,"));
 
-            form.Get<CheckBox>("swtchIncludeSubFolders").Checked = true;
+            // The free edition keeps to the top folder: a tick of the switch is turned back.
+            form.Set("currentStep", Enums.CurrentStep.SelectFolder);
+            subfolders.Checked = true;
+            Assert.False(subfolders.Checked);
+            Assert.StartsWith("🔒 Recursive Subfolder Scanning is a Retail Feature.", Ui.Messages.Single());
+
+            // Behind the licence gate: the test itself sets the edition the licence would give.
+            form.Set("_modelType", Models.Enum.ModelType.Retail);
+            subfolders.Checked = true;
             form.Get<CheckBox>("switchVerboseLogs").Checked = true;
             await ScanAsync(form);
             Assert.Equal("Finished processing 3 files...", status.Text);

@@ -3,7 +3,7 @@ namespace Models.Enum;
 public enum ModelType
 {
     Free,
-    Professional,
+    Professional = Free,
     Retail,
     Enterprise,
     Legacy = Retail,
