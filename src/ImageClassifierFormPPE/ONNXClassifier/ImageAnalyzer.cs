@@ -35,7 +35,7 @@ public class ImageAnalyzer : IDisposable
     private readonly AsyncLocal<Dictionary<int, int>?> _labelCounts = new();
     private readonly ThreadLocal<DenseTensor<float>?> _preloadedTensor = new();
     private int _nextSession;
-    private bool _gpuStateNotified;
+    private int _gpuStateNotified;
     private string? _cudaFallbackReason;
 
     public event Action<bool>? LogOnnxGPU;
@@ -101,7 +101,7 @@ public class ImageAnalyzer : IDisposable
 
     public void NotifyCurrentGpuState()
     {
-        _gpuStateNotified = true;
+        Interlocked.Exchange(ref _gpuStateNotified, 1);
         if (_cudaFallbackReason is not null)
             LogOnnxMessage?.Invoke($"CUDA is not available, using the CPU: {_cudaFallbackReason}", LogType.Warning);
         LogOnnxGPU?.Invoke(ActiveProvider == ExecutionProvider.Cuda);
@@ -110,7 +110,8 @@ public class ImageAnalyzer : IDisposable
 
     public ImageAnalysisResult RunInference(string file, bool extractMetaData, InternalImageFormat InternalImageFormat)
     {
-        if (!_gpuStateNotified)
+        // The first of the parallel workers tells the device, once.
+        if (Interlocked.CompareExchange(ref _gpuStateNotified, 1, 0) == 0)
             NotifyCurrentGpuState();
 
         var image = SixLabors.ImageSharp.Image.Load<Rgba32>(file);
