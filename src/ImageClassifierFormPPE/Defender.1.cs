@@ -154,7 +154,7 @@ namespace ImageClassifierFormPPE
                         case Models.Enum.SaveFileFormat.Csv:
                             _resultsWriter = new StreamWriter(Path.Combine(_saveFileCopyPath!, saveFileName));
                             // This header line is written once, before any rows.
-                            _resultsWriter.WriteLine("Filename,Processed,Count[People],Count[Hardhat],Count[Vest],Count[...],...,Path\r\n");
+                            _resultsWriter.WriteLine("Filename,Processed,Count[People],Count[Hardhat],Count[Vest],Count[...],...,Path");
 
                             break;
                     }
@@ -482,7 +482,8 @@ namespace ImageClassifierFormPPE
             dynamic imageAnalyzer,
             CancellationToken token)
         {
-            int workerCount = GetRecommendedWorkerCount();
+            int workerCount = GetRecommendedWorkerCount((ImageAnalyzer)imageAnalyzer);
+            int runningWorkers = workerCount;
 
             // The bounded capacity keeps the number of queued paths small. For example, 3 workers
             // allow 12 queued paths, and the producer waits while the queue is full instead of
@@ -505,6 +506,10 @@ namespace ImageClassifierFormPPE
                         await channel.Writer.WriteAsync(file, token);
                     }
                 }
+                catch (ChannelClosedException)
+                {
+                    // Every worker has stopped on an error; awaiting the workers below reports it.
+                }
                 finally
                 {
                     // The writer is completed in finally so each worker's ReadAllAsync ends even
@@ -518,10 +523,20 @@ namespace ImageClassifierFormPPE
             Task[] workers = Enumerable.Range(0, workerCount)
              .Select(_ => Task.Run(async () =>
              {
-                 await foreach (string file in channel.Reader.ReadAllAsync(token))
+                 try
                  {
-                     QueueLogMessage($"Processing file: {file}", LogType.Information);
-                     await this.ProcessSingleFileAsync(file, files.Count, (ImageAnalyzer)imageAnalyzer, token);
+                     await foreach (string file in channel.Reader.ReadAllAsync(token))
+                     {
+                         QueueLogMessage($"Processing file: {file}", LogType.Information);
+                         await this.ProcessSingleFileAsync(file, files.Count, (ImageAnalyzer)imageAnalyzer, token);
+                     }
+                 }
+                 catch (Exception ex) when (Interlocked.Decrement(ref runningWorkers) == 0)
+                 {
+                     // The last worker to stop on an error closes the channel, so the producer
+                     // stops waiting for room that no worker will make.
+                     channel.Writer.TryComplete(ex);
+                     throw;
                  }
              }, token))
              .ToArray();
@@ -532,10 +547,10 @@ namespace ImageClassifierFormPPE
             await Task.WhenAll(workers);
         }
 
-        private int GetRecommendedWorkerCount()
+        private int GetRecommendedWorkerCount(ImageAnalyzer imageAnalyzer)
         {
             // CUDA (GPU) requires 1 worker to avoid context contention/thrashing
-            bool isGpu = _imageAnalyzer?.ActiveProvider == ExecutionProvider.Cuda;
+            bool isGpu = imageAnalyzer.ActiveProvider == ExecutionProvider.Cuda;
             // A CUDA provider gets exactly one worker. Otherwise the configured session count is
             // used.
             if (isGpu)
@@ -593,7 +608,7 @@ namespace ImageClassifierFormPPE
                         if (this._resultsWriter is not null)
                         {
                             // Write results to output file
-                            _resultsWriter.WriteLine($"{Path.GetFileName(file)},{_verboseLoggingEnabled},{String.Join(",", labels)},{total},{processedCount},{total - processedCount},{result.FilePath}");
+                            _resultsWriter.WriteLine($"{CsvField(Path.GetFileName(file))},{_verboseLoggingEnabled},{String.Join(",", labels)},{total},{processedCount},{total - processedCount},{CsvField(result.FilePath)}");
                         }
 
                         _imageMatchingThresholdFound |= labels.Any(n => n > 0);
@@ -878,8 +893,10 @@ namespace ImageClassifierFormPPE
                     lblStartFullScan.Visible = lblBeginScanningSelectedFolder.Visible;
                     lblSelectedFolderHeader.Visible = true;
 
-                    // Tie the subfolder check to the timer's Tick event
-                    _searchButtonEnabledTimer.Tick += (_, _) => HopeSwitch2_CheckedChanged(_searchButtonEnabledTimer, null);
+                    // Tie the subfolder check to the timer's Tick event, once: the handler is taken
+                    // off first, so a folder picked again does not add a second one.
+                    _searchButtonEnabledTimer.Tick -= HopeSwitch2_CheckedChanged;
+                    _searchButtonEnabledTimer.Tick += HopeSwitch2_CheckedChanged;
                     _searchButtonEnabledTimer.Start(); // Start the timer
                 }
             }

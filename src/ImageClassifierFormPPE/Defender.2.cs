@@ -26,9 +26,14 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
                     _serverRunning = false;
                     imgAPIRunning.Visible = false;
                     await _server.StopAsync();
+                    // The stopped server's model is released; the next start makes a new server.
+                    await _server.DisposeAsync();
                     lblCurrentAPIStatus.Text = "API is currently inactive. Toggle to enable REST service calls";
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    QueueLogMessage($"[SERVER] Failed to stop: {ex.Message}", LogType.Error);
+                }
             }
         }
         else

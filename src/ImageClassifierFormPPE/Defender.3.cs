@@ -74,9 +74,9 @@ namespace ImageClassifierFormPPE
                         {
                             result.TopPrediction = "Mobile Elevating Work Platform";
                         }
-                        // The fields are not quoted, so a comma in a path moves the later columns
-                        // of that row.
-                        _resultsWriter.WriteLine($"{file},{new FileInfo(file).Name},{result.TopPrediction} ({result.Confidence}%)");
+                        // The path and name are quoted where they hold a comma, so the columns
+                        // of that row stay in place.
+                        _resultsWriter.WriteLine($"{CsvField(file)},{CsvField(new FileInfo(file).Name)},{result.TopPrediction} ({result.Confidence}%)");
                     }
                 }
 
@@ -184,9 +184,12 @@ namespace ImageClassifierFormPPE
 
             if (result.IsValid && !result.QuitProcessing)
             {
-                // Interlocked gives each worker a distinct count, and Math.Min caps the shared
-                // value at total so the progress display never exceeds the number of files found.
-                _filesProcessedCount = Math.Min(Interlocked.Increment(ref _filesProcessedCount), total);
+                // Interlocked gives each worker a distinct count. A count past total is put back to
+                // total only while no other worker has moved it, so no newer count is overwritten
+                // and the progress display never exceeds the number of files found.
+                int filesProcessed = Interlocked.Increment(ref _filesProcessedCount);
+                if (filesProcessed > total)
+                    Interlocked.CompareExchange(ref _filesProcessedCount, total, filesProcessed);
 
                 if (IsUnknown(SupportedExtensions, file))
                 {
@@ -227,10 +230,9 @@ namespace ImageClassifierFormPPE
                                 file = file.Replace(@"Roaming\TelegramDesktop", @"Roaming\Telegram Desktop", StringComparison.OrdinalIgnoreCase);
                             }
 
-                            // && binds tighter than ||, so any .png enters this branch whatever
-                            // its folder, while a .jpg enters only when the path contains
+                            // A .jpg or .png enters this branch only when the path contains
                             // "Telegram Desktop".
-                            if (file.Contains("Telegram Desktop") && Path.GetExtension(file).ToLower() == ".jpg" || Path.GetExtension(file).ToLower() == ".png")
+                            if (file.Contains("Telegram Desktop") && (Path.GetExtension(file).ToLower() == ".jpg" || Path.GetExtension(file).ToLower() == ".png"))
                             {
                                 TelegramFileScanner telegramFileScanner = new TelegramFileScanner();
                                 if (telegramFileScanner.IsFileCached(file))

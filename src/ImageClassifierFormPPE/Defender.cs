@@ -698,7 +698,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
 
                         if (string.Equals(saveFilesFullPath, rootFullPath, StringComparison.OrdinalIgnoreCase))
                         {
-                            QueueLogMessage($"Ignoring file save path {rootPath}", LogType.General);
+                            QueueLogMessage($"Ignoring file save path {dir}", LogType.General);
                         }
                         else
                         {
@@ -722,6 +722,10 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
         "MEWP" => SixLabors.ImageSharp.Color.Blue,
         _ => SixLabors.ImageSharp.Color.Lime
     };
+
+    /// <summary>A CSV field, quoted with its quotes doubled when it holds a comma, a quote or a line break.</summary>
+    private static string CsvField(string value) =>
+        value.IndexOfAny([',', '"', '\r', '\n']) >= 0 ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
 
     #endregion
 }

@@ -96,6 +96,21 @@ public class ScanTests
     }
 
     [Fact]
+    public void AScanWhoseImagesAllFailToLoadEndsWithTheError()
+    {
+        // More unreadable images than the workers and their queue hold: every worker stops on one.
+        var folder = TestImages.NewFolder();
+        for (var i = 0; i < 20; i++)
+            File.WriteAllBytes(Path.Combine(folder, $"broken{i}.png"), new byte[4096]);
+        Ui.WriteSettings(s => s.FolderPaths[0].SelectedFolderPath = folder);
+        Ui.WithDefender(async form =>
+        {
+            await ScanAsync(form);
+            Assert.Contains("[ERROR] Image cannot be loaded", form.Get<RichTextBox>("txtTextBoxLogger").Text);
+        });
+    }
+
+    [Fact]
     public void ASecondClickStopsTheScan()
     {
         // Enough files that the search is still running at the second click.
