@@ -25,9 +25,11 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
                     // stopping throws.
                     _serverRunning = false;
                     imgAPIRunning.Visible = false;
+                    var stoppedServer = _server;
                     await _server.StopAsync();
-                    // The stopped server's model is released; the next start makes a new server.
-                    await _server.DisposeAsync();
+                    // The stopped server's model is released. A start during the stop has already
+                    // put a new server in _server, so the one stopped here is the one disposed.
+                    await stoppedServer.DisposeAsync();
                     lblCurrentAPIStatus.Text = "API is currently inactive. Toggle to enable REST service calls";
                 }
                 catch (Exception ex)
