@@ -27,8 +27,8 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
                     imgAPIRunning.Visible = false;
                     var stoppedServer = _server;
                     await _server.StopAsync();
-                    // The stopped server's model is released. A start during the stop has already
-                    // put a new server in _server, so the one stopped here is the one disposed.
+                    // The stopped server's model is released. A start during the stop may already
+                    // have put a new server in _server, so the one kept above is the one disposed.
                     await stoppedServer.DisposeAsync();
                     lblCurrentAPIStatus.Text = "API is currently inactive. Toggle to enable REST service calls";
                 }
