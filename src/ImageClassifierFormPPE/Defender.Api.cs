@@ -140,8 +140,8 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
 
     private void btnImageGallery_Click(object sender, EventArgs e)
     {
-        var thenewForm = new global::ImageClassifierFormPPE.ImageViewer(baseSaveDirectory + "\\results");
-        thenewForm.ShowDialog();
+        var imageViewer = new global::ImageClassifierFormPPE.ImageViewer(baseSaveDirectory + "\\results");
+        imageViewer.ShowDialog();
     }
 
     private void btnResultsFolder_Click(object sender, EventArgs e)
@@ -185,8 +185,8 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
 
     private void btnAbout_Click(object sender, EventArgs e)
     {
-        var thenewForm = new global::ImageClassifierFormPPE.About();
-        thenewForm.ShowDialog();
+        var about = new global::ImageClassifierFormPPE.About();
+        about.ShowDialog();
     }
 
     private void pictureBox4_Click_1(object sender, EventArgs e)

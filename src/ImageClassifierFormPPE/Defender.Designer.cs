@@ -527,13 +527,13 @@ partial class Defender
         //
         // events
         //
-        btnStartFullScan.Click += cyberButton1_Click;
+        btnStartFullScan.Click += btnStartFullScan_Click;
         lblStartFullScan.Click += lblStartFullScan_Click;
         lblBeginScanningSelectedFolder.Click += lblBeginScanningSelectedFolder_Click;
         btnChooseFolder.Click += btnChooseFolder_Click;
-        btnSelectFolder.Click += cyberButton2_Click;
-        switchVerboseLogs.CheckedChanged += HopeSwitch1_CheckedChanged;
-        swtchIncludeSubFolders.CheckedChanged += HopeSwitch2_CheckedChanged;
+        btnSelectFolder.Click += btnSelectFolder_Click;
+        switchVerboseLogs.CheckedChanged += switchVerboseLogs_CheckedChanged;
+        swtchIncludeSubFolders.CheckedChanged += swtchIncludeSubFolders_CheckedChanged;
         swtchAutoOpenGallery.CheckedChanged += swtchAutoOpenGallery_CheckedChanged;
         btnImageGallery.Click += btnImageGallery_Click;
         btnResultsFolder.Click += btnResultsFolder_Click;

@@ -22,7 +22,7 @@ namespace ImageClassifierFormPPE
     {
         #region Private Methods
 
-        private async void cyberButton1_Click(object sender, EventArgs e)
+        private async void btnStartFullScan_Click(object sender, EventArgs e)
         {
             // A non-null token source means a scan is already running, so a second click on the
             // scan button stops that scan instead of starting a new one.
@@ -789,12 +789,12 @@ namespace ImageClassifierFormPPE
             progressBar.Hide();
         }
 
-        private void HopeSwitch1_CheckedChanged(object sender, EventArgs e)
+        private void switchVerboseLogs_CheckedChanged(object sender, EventArgs e)
         {
             _verboseLoggingEnabled = this.switchVerboseLogs.Checked;
         }
 
-        private void HopeSwitch2_CheckedChanged(object sender, EventArgs e)
+        private void swtchIncludeSubFolders_CheckedChanged(object sender, EventArgs e)
         {
             // While a folder step is active, Professional mode forces the subfolder switch off and
             // shows the upgrade notice once per session.
@@ -837,7 +837,7 @@ namespace ImageClassifierFormPPE
         // Shared method to call
         private void btnChooseFolder_Click(object sender, EventArgs e) => PickFolder();
         private void lostButton2_Click(object sender, EventArgs e) => PickFolder();
-        private void cyberButton2_Click(object sender, EventArgs e) => PickFolder();
+        private void btnSelectFolder_Click(object sender, EventArgs e) => PickFolder();
 
         /// <summary>
         /// A folder chosen here is written to the saved settings before the scan step becomes
@@ -847,18 +847,18 @@ namespace ImageClassifierFormPPE
         {
             await ValidateLicence();
 
-            FolderBrowserDialog folderBrowserDialog1 = new FolderBrowserDialog
+            var folderBrowserDialog = new FolderBrowserDialog
             {
                 Description = "Select your desired folder",
                 ShowNewFolderButton = true,
                 RootFolder = Environment.SpecialFolder.MyComputer
             };
 
-            using (var dialogResult = folderBrowserDialog1)
+            using (folderBrowserDialog)
             {
-                if (folderBrowserDialog1.ShowDialog() == DialogResult.OK)
+                if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
                 {
-                    _selectedFolderPath = folderBrowserDialog1.SelectedPath;
+                    _selectedFolderPath = folderBrowserDialog.SelectedPath;
 
                     swtchIncludeSubFolders.Visible = !string.IsNullOrWhiteSpace(_selectedFolderPath);
 
@@ -895,8 +895,8 @@ namespace ImageClassifierFormPPE
 
                     // Tie the subfolder check to the timer's Tick event, once: the handler is taken
                     // off first, so a folder picked again does not add a second one.
-                    _searchButtonEnabledTimer.Tick -= HopeSwitch2_CheckedChanged;
-                    _searchButtonEnabledTimer.Tick += HopeSwitch2_CheckedChanged;
+                    _searchButtonEnabledTimer.Tick -= swtchIncludeSubFolders_CheckedChanged;
+                    _searchButtonEnabledTimer.Tick += swtchIncludeSubFolders_CheckedChanged;
                     _searchButtonEnabledTimer.Start(); // Start the timer
                 }
             }
@@ -910,9 +910,9 @@ namespace ImageClassifierFormPPE
             }
         }
 
-        private void lblStartFullScan_Click(object sender, EventArgs e) => cyberButton1_Click(sender, e);
+        private void lblStartFullScan_Click(object sender, EventArgs e) => btnStartFullScan_Click(sender, e);
 
-        private void lblBeginScanningSelectedFolder_Click(object sender, EventArgs e) => cyberButton1_Click(sender, e);
+        private void lblBeginScanningSelectedFolder_Click(object sender, EventArgs e) => btnStartFullScan_Click(sender, e);
 
         private void PictureBox2_Click(object sender, EventArgs e)
         {
@@ -972,7 +972,7 @@ namespace ImageClassifierFormPPE
                 this.Close();
             }
         }
-        private async void btnAPIActivationToggle_CheckedChanged(object sender, EventArgs e)
+        private async void swtchAPIActivationToggle_CheckedChanged(object sender, EventArgs e)
         {
             bool isStarted = await this.StartAPI();
         }

@@ -373,8 +373,8 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
             }
 
             switchVerboseLogs.Checked = _verboseLoggingEnabled;
-            swtchAPIActivationToggle.CheckedChanged -= btnAPIActivationToggle_CheckedChanged;
-            swtchAPIActivationToggle.CheckedChanged += btnAPIActivationToggle_CheckedChanged;
+            swtchAPIActivationToggle.CheckedChanged -= swtchAPIActivationToggle_CheckedChanged;
+            swtchAPIActivationToggle.CheckedChanged += swtchAPIActivationToggle_CheckedChanged;
 
             if (!string.IsNullOrEmpty(_selectedFolderPath) && currentStep != CurrentStep.SelectFolder)
             {
