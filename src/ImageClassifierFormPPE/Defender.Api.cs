@@ -70,7 +70,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
 
             // Settings are reloaded on each start so a changed port number takes effect; the port
             // comes from the first AdvancedSettings entry.
-            _settings = Helpers.SettingsHelper.PopulateApplicationSettings(string.Empty).Item1;
+            _settings = Helpers.SettingsHelper.PopulateApplicationSettings(string.Empty).Settings;
             _server = new WebServer(_settings.AdvancedSettings[0].APIPortNumber);
 
             // Subscribe to the log message event
@@ -140,7 +140,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
 
     private void btnImageGallery_Click(object sender, EventArgs e)
     {
-        var imageViewer = new global::ImageClassifierFormPPE.ImageViewer(baseSaveDirectory + "\\results");
+        var imageViewer = new ImageViewer(baseSaveDirectory + "\\results");
         imageViewer.ShowDialog();
     }
 
@@ -185,7 +185,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
 
     private void btnAbout_Click(object sender, EventArgs e)
     {
-        var about = new global::ImageClassifierFormPPE.About();
+        var about = new About();
         about.ShowDialog();
     }
 

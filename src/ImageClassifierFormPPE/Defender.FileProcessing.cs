@@ -21,8 +21,8 @@ namespace ImageClassifierFormPPE
             // the first advanced-settings entry.
             _imageAnalyzer = new ONNXClassifier.ImageAnalyzerSolvoTia(filePath.ModelPath, filePath.LabelPath, Helpers.LabelHelper.ClassificationLabels(_settings), 640, 640, 0, _settings.AdvancedSettings[0].EnableGPU, _settings.AdvancedSettings[0].MinimumSessions, _settings.AdvancedSettings[0].MaximumSessions);
 
-            ((ONNXClassifier.ImageAnalyzerSolvoTia)_imageAnalyzer).LogOnnxGPU += ImageAnalyzer_LogOnnxGPU;
-            ((ONNXClassifier.ImageAnalyzerSolvoTia)_imageAnalyzer).LogOnnxMessage += ImageAnalyzer_LogOnnxMessage;
+            _imageAnalyzer.LogOnnxGPU += ImageAnalyzer_LogOnnxGPU;
+            _imageAnalyzer.LogOnnxMessage += ImageAnalyzer_LogOnnxMessage;
 
             _imageAnalyzer.NotifyCurrentGpuState();
 

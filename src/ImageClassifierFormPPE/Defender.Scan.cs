@@ -66,8 +66,8 @@ namespace ImageClassifierFormPPE
             progressBar.ForeColor = Color.Red;
             progressBar.Visible = true;
 
-            lblStartFullScan.Text = $"Searching files";
-            lblBeginScanningSelectedFolder.Text = $"Click to stop searching for files";
+            lblStartFullScan.Text = "Searching files";
+            lblBeginScanningSelectedFolder.Text = "Click to stop searching for files";
 
             // Only the first configured path entry is used. The label and model paths always point
             // to files under the application's Assets folder.
@@ -139,7 +139,7 @@ namespace ImageClassifierFormPPE
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
 
-                global::ImageClassifierFormPPE.Program.LogError("Error occurred creating the folder", ex);
+                Program.LogError("Error occurred creating the folder", ex);
                 return;
             }
 
@@ -159,12 +159,12 @@ namespace ImageClassifierFormPPE
                             break;
                     }
 
-                    string[]? allImageFiles = GetFilesByExtensions(_selectedFolderPath, SupportedExtensions, searchOption, token).ToArray();
+                    var allImageFiles = GetFilesByExtensions(_selectedFolderPath, SupportedExtensions, searchOption, token);
 
-                    this._fileToProcessTotalCount = allImageFiles.Length;
+                    this._fileToProcessTotalCount = allImageFiles.Count;
                     // When no files are found, no analyzer is created and the scan ends with the
                     // completion message.
-                    _isCurrentlyProcessingFiles = allImageFiles.Length > 0;
+                    _isCurrentlyProcessingFiles = allImageFiles.Count > 0;
 
                     if (_isCurrentlyProcessingFiles)
                     {
@@ -175,7 +175,7 @@ namespace ImageClassifierFormPPE
                         {
                             case Models.Enum.ModelType.Professional:
                                 // Initialize the model
-                                using (var imageAnalyzer = new ONNXClassifier.ImageAnalyzer(filePath.LabelPath ?? string.Empty, $"{filePath.ModelPath}", this._batchSize, this._yoloExecutionProvider, true))
+                                using (var imageAnalyzer = new ONNXClassifier.ImageAnalyzer(filePath.LabelPath ?? string.Empty, filePath.ModelPath, this._batchSize, this._yoloExecutionProvider, true))
                                 {
                                     // Process the image
                                     imageAnalyzer.ModelSettings.IoU = _iouThreshold;
@@ -186,7 +186,7 @@ namespace ImageClassifierFormPPE
                                     imageAnalyzer.LogOnnxMessage += ImageAnalyzer_LogOnnxMessage;
 
                                     await this.ProcessFilesWithWorkerPipelineAsync(
-                                        allImageFiles.ToList(),
+                                        allImageFiles,
                                         imageAnalyzer,
                                         token);
                                 }
@@ -195,7 +195,7 @@ namespace ImageClassifierFormPPE
                             case Models.Enum.ModelType.Retail:
                             case Models.Enum.ModelType.Enterprise:
                                 // Initialize the model
-                                using (var imageAnalyzer = new ONNXClassifier.ImageAnalyzerSolvoTia(filePath.LabelPath ?? string.Empty, $"{filePath.ModelPath}", this._batchSize, this._yoloExecutionProvider, true))
+                                using (var imageAnalyzer = new ONNXClassifier.ImageAnalyzerSolvoTia(filePath.LabelPath ?? string.Empty, filePath.ModelPath, this._batchSize, this._yoloExecutionProvider, true))
                                 {
                                     // Process the image
                                     imageAnalyzer.ModelSettings.IoU = _iouThreshold;
@@ -206,7 +206,7 @@ namespace ImageClassifierFormPPE
                                     imageAnalyzer.LogOnnxMessage += ImageAnalyzer_LogOnnxMessage;
 
                                     await this.ProcessFilesWithWorkerPipelineAsync(
-                                    allImageFiles.ToList(),
+                                    allImageFiles,
                                     imageAnalyzer,
                                     token);
                                 }
@@ -237,7 +237,7 @@ namespace ImageClassifierFormPPE
             catch (Exception ex)
             {
                 QueueLogMessage("[ERROR] " + ex.Message, LogType.Error);
-                global::ImageClassifierFormPPE.Program.LogError("Error occurred during processing", ex);
+                Program.LogError("Error occurred during processing", ex);
             }
 
             finally
@@ -287,13 +287,13 @@ namespace ImageClassifierFormPPE
                     }
                     else
                     {
-                        MessageBox.Show($"No results were found", "No results", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        MessageBox.Show("No results were found", "No results", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
                 }
 
                 else if (_imageMatchingThresholdFound == false)
                 {
-                    MessageBox.Show($"No results were found", "No results", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    MessageBox.Show("No results were found", "No results", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
 
                 else if (_imageMatchingThresholdFound == true)
@@ -327,7 +327,7 @@ namespace ImageClassifierFormPPE
                     break;
             }
 
-            global::ImageClassifierFormPPE.ImageViewer imageViewer = new global::ImageClassifierFormPPE.ImageViewer(Path.Combine(_saveFileCopyPath!, saveFileName));
+            var imageViewer = new ImageViewer(Path.Combine(_saveFileCopyPath!, saveFileName));
             imageViewer.ShowDialog();
         }
 
@@ -404,13 +404,13 @@ namespace ImageClassifierFormPPE
                 }
 
                 // Dispose analyzer - IMPORTANT: Unsubscribe first!
-                object analyzer = _imageAnalyzer;
+                var analyzer = _imageAnalyzer;
                 if (analyzer is not null)
                 {
                     try
                     {
-                        ((ONNXClassifier.ImageAnalyzer)_imageAnalyzer).LogOnnxGPU -= ImageAnalyzer_LogOnnxGPU;
-                        ((ONNXClassifier.ImageAnalyzer)_imageAnalyzer).LogOnnxMessage -= ImageAnalyzer_LogOnnxMessage;
+                        analyzer.LogOnnxGPU -= ImageAnalyzer_LogOnnxGPU;
+                        analyzer.LogOnnxMessage -= ImageAnalyzer_LogOnnxMessage;
 
                         if (analyzer is IAsyncDisposable asyncDisposable)
                         {
@@ -418,7 +418,7 @@ namespace ImageClassifierFormPPE
                         }
                         else
                         {
-                            ((dynamic)analyzer).Dispose();
+                            analyzer.Dispose();
                         }
                     }
                     catch
@@ -479,10 +479,10 @@ namespace ImageClassifierFormPPE
 
         private async Task ProcessFilesWithWorkerPipelineAsync(
             List<string> files,
-            dynamic imageAnalyzer,
+            ImageAnalyzer imageAnalyzer,
             CancellationToken token)
         {
-            int workerCount = GetRecommendedWorkerCount((ImageAnalyzer)imageAnalyzer);
+            int workerCount = GetRecommendedWorkerCount(imageAnalyzer);
             int runningWorkers = workerCount;
 
             // The bounded capacity keeps the number of queued paths small. For example, 3 workers
@@ -528,7 +528,7 @@ namespace ImageClassifierFormPPE
                      await foreach (string file in channel.Reader.ReadAllAsync(token))
                      {
                          QueueLogMessage($"Processing file: {file}", LogType.Information);
-                         await this.ProcessSingleFileAsync(file, files.Count, (ImageAnalyzer)imageAnalyzer, token);
+                         await this.ProcessSingleFileAsync(file, files.Count, imageAnalyzer, token);
                      }
                  }
                  catch (Exception ex) when (Interlocked.Decrement(ref runningWorkers) == 0)
@@ -624,7 +624,7 @@ namespace ImageClassifierFormPPE
                                 // Outside verbose mode an image is copied only if at least one
                                 // label count is above zero. Verbose mode copies every processed
                                 // image.
-                                if (Enumerable.Any<int>(labels, n => n > 0))
+                                if (labels.Any(n => n > 0))
                                 {
                                     await HandleFoundFileAsync(file, result, token);
                                 }
@@ -636,7 +636,7 @@ namespace ImageClassifierFormPPE
                     catch (Exception ex)
                     {
                         this.QueueLogMessage($"[ERROR] File: {file} - {ex.Message}", LogType.Error);
-                        global::ImageClassifierFormPPE.Program.LogError("Error occurred processing file", ex);
+                        Program.LogError("Error occurred processing file", ex);
                     }
 
                     finally
@@ -781,8 +781,8 @@ namespace ImageClassifierFormPPE
                 return;
             }
 
-            lblStartFullScan.Text = $"Step 3 - Start Full Scan";
-            lblBeginScanningSelectedFolder.Text = $"Begin scanning the selected folder";
+            lblStartFullScan.Text = "Step 3 - Start Full Scan";
+            lblBeginScanningSelectedFolder.Text = "Begin scanning the selected folder";
             _isCurrentlyProcessingFiles = false;
             _hasScanButtonTextChangedFromScanningToProcessing = false;
 
@@ -867,10 +867,10 @@ namespace ImageClassifierFormPPE
                     // memory and the scan step still appears.
                     if (settingsData.IsSuccessful)
                     {
-                        settingsData.Item1.FolderPaths[0].SelectedFolderPath = _selectedFolderPath;
+                        settingsData.Settings.FolderPaths[0].SelectedFolderPath = _selectedFolderPath;
 
-                        var saveData = Helpers.SettingsHelper.SaveApplicationSettings(string.Empty, settingsData.Item1);
-                        if (saveData.Item1 == false)
+                        var saveData = Helpers.SettingsHelper.SaveApplicationSettings(string.Empty, settingsData.Settings);
+                        if (saveData.IsSuccessful == false)
                         {
                             MessageBox.Show("An error has occurred saving the system settings", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
@@ -974,7 +974,7 @@ namespace ImageClassifierFormPPE
         }
         private async void swtchAPIActivationToggle_CheckedChanged(object sender, EventArgs e)
         {
-            bool isStarted = await this.StartAPI();
+            await StartAPI();
         }
         #endregion
 

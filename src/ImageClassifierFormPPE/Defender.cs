@@ -277,8 +277,8 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
                     eulaForm.EulaAccepted += Eula_EulaAccepted;
                     eulaForm.ShowDialog();
 
-                    var logsFolder = Path.Combine([baseSaveDirectory, "logs"]);
-                    var resultsFolder = Path.Combine([baseSaveDirectory, "results"]);
+                    var logsFolder = Path.Combine(baseSaveDirectory, "logs");
+                    var resultsFolder = Path.Combine(baseSaveDirectory, "results");
 
                     Directory.CreateDirectory(logsFolder);
                     Directory.CreateDirectory(resultsFolder);
@@ -481,7 +481,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
             _toolTip.SetToolTip(swtchAutoOpenGallery, "Open the image gallery \nupon scan completion");
             _toolTip.SetToolTip(chkIsGPUEnabled, "Indicates whether GPU \nacceleration is active");
 
-            if (Directory.GetDirectories(baseSaveDirectory + "\\results").Count() < 1)
+            if (Directory.GetDirectories(baseSaveDirectory + "\\results").Length < 1)
             {
                 btnImageGallery.Visible = false;
                 btnResultsFolder.Visible = false;
@@ -523,7 +523,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
         if (logType == LogType.Log && !_verboseLoggingEnabled)
             return;
 
-        _pendingLogs.Enqueue(($"{System.DateTime.Now:yyyy-MM-dd HH:mm:ss} - {message}", logType));
+        _pendingLogs.Enqueue(($"{DateTime.Now:yyyy-MM-dd HH:mm:ss} - {message}", logType));
     }
 
     private void FlushPendingLogs()
@@ -536,7 +536,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
         {
             var itemsProcessed = 0;
 
-            if (txtTextBoxLogger.Lines.Count() > 1000)
+            if (txtTextBoxLogger.Lines.Length > 1000)
                 txtTextBoxLogger.Clear();
 
             while (itemsProcessed < 125 && _pendingLogs.TryDequeue(out var log))
