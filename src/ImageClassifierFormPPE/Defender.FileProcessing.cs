@@ -162,7 +162,7 @@ namespace ImageClassifierFormPPE
             }
             catch (OperationCanceledException oce)
             {
-                QueueLogMessage($"{file} - Msg: {oce.ToString()}", LogType.Error);
+                QueueLogMessage($"{file} - Msg: {oce}", LogType.Error);
                 return;
             }
             catch (Exception ex)
@@ -172,11 +172,11 @@ namespace ImageClassifierFormPPE
                 try
                 {
                     using var img = SixLabors.ImageSharp.Image.Load(file);
-                    QueueLogMessage($"{file} - Msg: {ex.ToString()}", LogType.Error);
+                    QueueLogMessage($"{file} - Msg: {ex}", LogType.Error);
                 }
                 catch (Exception imgEx)
                 {
-                    QueueLogMessage($"{file} - Msg: {imgEx.ToString()}", LogType.Error);
+                    QueueLogMessage($"{file} - Msg: {imgEx}", LogType.Error);
                 }
 
                 return;

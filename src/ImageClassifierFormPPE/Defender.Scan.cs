@@ -759,7 +759,7 @@ namespace ImageClassifierFormPPE
                 "Could not create a unique destination filename.");
         }
 
-        private async void PictureBox5_Click(object sender, EventArgs e)
+        private void PictureBox5_Click(object sender, EventArgs e)
         {
             panel1.Location = new Point(0, 99);
         }

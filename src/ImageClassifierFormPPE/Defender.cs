@@ -423,7 +423,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
                 lblStartFullScan.Visible = false;
             }
 
-            var lmbPanelBackColour = Color.FromArgb(19, 28, 49);
+            var panelBackColour = Color.FromArgb(19, 28, 49);
             ReaLTaiizor.Controls.LostBorderPanel[] panels =
             {
                 panelSelectFolder, pnlScanOptions, pnlIncludeSubfolders, pnlLoggingPanelBottom, pnlLoggingOptions,
@@ -433,7 +433,7 @@ public partial class Defender : ReaLTaiizor.Forms.LostForm
             foreach (var panel in panels)
             {
                 panel.ForeColor = Color.White;
-                panel.BackColor = lmbPanelBackColour;
+                panel.BackColor = panelBackColour;
             }
 
             // Make panels rounded

@@ -50,7 +50,7 @@ public class AnalyzerTests
     [Fact]
     public void WithoutCudaTheCpuRunsAndTheReasonIsTold()
     {
-        var file = TestImages.Save(Path.Combine(TestImages.NewFolder(), "red.png"), 640, 640, Color.White, Color.Red, new Rectangle(64, 64, 96, 96));
+        var file = TestImages.Save(Path.Combine(TestImages.NewFolder(), "red.png"), 640, 640, Color.White, Color.Red, ScanTests.Patch);
         using var analyzer = new ImageAnalyzer(Path.Combine(Assets, "Labels.txt"), Path.Combine(Assets, "640m.onnx"), 1, ExecutionProvider.Cuda, true);
         var messages = new List<string>();
         bool? onGpu = null;
@@ -68,7 +68,7 @@ public class AnalyzerTests
     public void OverlapsAreSuppressedAndWeakScoresDropped()
     {
         // On black, the four windows beside the patch score 2/3 and overlap its box by half.
-        var file = TestImages.Save(Path.Combine(TestImages.NewFolder(), "green.png"), 640, 640, Color.Black, Color.Lime, new Rectangle(64, 64, 96, 96));
+        var file = TestImages.Save(Path.Combine(TestImages.NewFolder(), "green.png"), 640, 640, Color.Black, Color.Lime, ScanTests.Patch);
         using var analyzer = NewAnalyzer();
 
         Assert.Single(analyzer.RunInference(file, false, InternalImageFormat.Bitmap).DetectedObjects);
@@ -88,7 +88,7 @@ public class AnalyzerTests
     public void TheLicensedScanWritesTheCountsAndTheAnnotatedCopies(ModelType licence)
     {
         var folder = TestImages.NewFolder();
-        TestImages.Save(Path.Combine(folder, "people.png"), 640, 640, Color.White, Color.Red, new Rectangle(64, 64, 96, 96));
+        TestImages.Save(Path.Combine(folder, "people.png"), 640, 640, Color.White, Color.Red, ScanTests.Patch);
         TestImages.Save(Path.Combine(folder, "vest.png"), 640, 640, Color.White, Color.Blue, new Rectangle(320, 320, 96, 96));
         TestImages.Save(Path.Combine(folder, "empty.png"), 640, 640, Color.White);
         var settings = Ui.WriteSettings(s =>

@@ -45,7 +45,7 @@ public class DialogTests
     public void SettingsSavedOnOkAreUsedByTheNextScan()
     {
         var photos = TestImages.NewFolder();
-        TestImages.Save(Path.Combine(photos, "site.png"), 640, 640, Color.White, Color.Red, new SixLabors.ImageSharp.Rectangle(64, 64, 96, 96));
+        TestImages.Save(Path.Combine(photos, "site.png"), 640, 640, Color.White, Color.Red, ScanTests.Patch);
         var saveFolder = Directory.CreateDirectory(Path.Combine(Ui.Home, "elsewhere")).FullName;
         Ui.WriteSettings(s => s.FolderPaths[0].SelectedFolderPath = photos);
 
@@ -108,7 +108,7 @@ public class DialogTests
     public void AfterAScanWithMatchesTheGalleryOpensOnItsCopies()
     {
         var photos = TestImages.NewFolder();
-        TestImages.Save(Path.Combine(photos, "site.png"), 640, 640, Color.White, Color.Red, new SixLabors.ImageSharp.Rectangle(64, 64, 96, 96));
+        TestImages.Save(Path.Combine(photos, "site.png"), 640, 640, Color.White, Color.Red, ScanTests.Patch);
         TestImages.Save(Path.Combine(photos, "clear.png"), 640, 640, Color.White);
         Ui.WriteSettings(s =>
         {

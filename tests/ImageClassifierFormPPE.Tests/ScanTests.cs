@@ -7,7 +7,7 @@ namespace ImageClassifierFormPPE.Tests;
 
 public class ScanTests
 {
-    private static readonly Rectangle Patch = new(64, 64, 96, 96);
+    internal static readonly Rectangle Patch = new(64, 64, 96, 96);
 
     /// <summary>Two images in the folder, one too small, a text file, and one image in a subfolder.</summary>
     private static string MakePhotoFolder()

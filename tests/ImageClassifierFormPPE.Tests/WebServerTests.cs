@@ -58,7 +58,7 @@ public class WebServerTests
     public void BehindTheGateTheToggleServesTheAnalysisAndStopsIt()
     {
         var port = FreePort();
-        var image = TestImages.Save(Path.Combine(TestImages.NewFolder(), "api.png"), 640, 640, Color.White, Color.Red, new SixLabors.ImageSharp.Rectangle(64, 64, 96, 96));
+        var image = TestImages.Save(Path.Combine(TestImages.NewFolder(), "api.png"), 640, 640, Color.White, Color.Red, ScanTests.Patch);
         Ui.WriteSettings(s =>
         {
             s.AdvancedSettings[0].APIPortNumber = port;
